@@ -112,7 +112,7 @@ namespace Example
 
 		public ManualResetEvent Done = new ManualResetEvent(false);
 
-		public SortedDictionary<int, object> Source = new SortedDictionary<int, object>();
+		public SortedDictionary<int, object> Source;
 
 		private HashSet<int> _BreakPoints = new HashSet<int>();
 
@@ -195,12 +195,10 @@ namespace Example
 
 		public void OnError(object source)
 		{
-			Console.WriteLine("error at " + ((ScriptSource)source).Index);
 		}
 
 		public void OnScriptEngineAbortOnLast()
 		{
-			Console.WriteLine("aborted on last");
 		}
 
 		public void OnDone()

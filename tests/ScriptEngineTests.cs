@@ -22,7 +22,7 @@ namespace ScriptDebugger.Tests
 		[Fact]
 		public void InitializeLoadsOnlyANewOrChangedFile()
 		{
-			string path = this.WriteScript(Script);
+			string path = this.WriteScript(ScriptEngineTests.Script);
 			ModuleInterface.Debugger = null;
 			Assert.False(ScriptEngine.x.Initialize(path));
 
@@ -47,7 +47,7 @@ namespace ScriptDebugger.Tests
 		[Fact]
 		public void ParsingGivesOneEntryPerKindAndOneForABlock()
 		{
-			TestDebugger debugger = this.Load(Script);
+			TestDebugger debugger = this.Load(ScriptEngineTests.Script);
 			string[] entries = debugger.Source.Values.Cast<ScriptSource>().Select(s => s.Index + " " + s.CodeLineType + " " + s.Code).ToArray();
 			Assert.Equal(new[] { "0 COMMENT // comment", "1 EMPTY ", "2 SCRIPT first", "3 SCRIPT_BLOCK a\nb", "7 WORKFLOW play.UIC", "8 SCRIPT last" }, entries);
 			Assert.Equal(debugger.Source.Keys, debugger.Source.Values.Cast<ScriptSource>().Select(s => s.Index));
@@ -56,7 +56,7 @@ namespace ScriptDebugger.Tests
 		[Fact]
 		public void StepHandsOutOneEntryThenWaitsAgain()
 		{
-			TestDebugger debugger = this.Load(Script);
+			TestDebugger debugger = this.Load(ScriptEngineTests.Script);
 			Task<Tuple<ECodeLineType, string, int>> next = this.Next();
 			this.AssertWaits(debugger, next);
 			ModuleInterface.DebuggerEvent.StepInto();
@@ -71,7 +71,7 @@ namespace ScriptDebugger.Tests
 		[Fact]
 		public void RunPausesOnceAtABreakPointAndEndsWithEof()
 		{
-			TestDebugger debugger = this.Load(Script);
+			TestDebugger debugger = this.Load(ScriptEngineTests.Script);
 			debugger.BreakPoints.Add(7);
 			Task<Tuple<ECodeLineType, string, int>> next = this.Next();
 			this.AssertWaits(debugger, next);
@@ -91,7 +91,7 @@ namespace ScriptDebugger.Tests
 		[Fact]
 		public void RestartTerminateAndIgnoredCommands()
 		{
-			TestDebugger debugger = this.Load(Script);
+			TestDebugger debugger = this.Load(ScriptEngineTests.Script);
 			Task<Tuple<ECodeLineType, string, int>> next = this.Next();
 			this.AssertWaits(debugger, next);
 			ModuleInterface.DebuggerEvent.Restart();
@@ -157,13 +157,13 @@ namespace ScriptDebugger.Tests
 
 		private void AssertWaits(TestDebugger debugger, Task<Tuple<ECodeLineType, string, int>> next)
 		{
-			Assert.True(debugger.Waiting.Wait(Timeout), "the engine did not call OnWaitingInstructions");
+			Assert.True(debugger.Waiting.Wait(ScriptEngineTests.Timeout), "the engine did not call OnWaitingInstructions");
 			Assert.False(next.Wait(100), "GetNextScript did not wait");
 		}
 
 		private Tuple<ECodeLineType, string, int> Take(Task<Tuple<ECodeLineType, string, int>> next)
 		{
-			Assert.True(next.Wait(Timeout), "GetNextScript did not return");
+			Assert.True(next.Wait(ScriptEngineTests.Timeout), "GetNextScript did not return");
 			return next.Result;
 		}
 

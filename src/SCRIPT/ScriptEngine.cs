@@ -36,10 +36,9 @@ namespace Autodesk.Inventor.UiaIDE.SCRIPT
 		public bool Initialize(string scriptFile)
 		{
             IIDEInterface debugger = ModuleInterface.Debugger;
-            bool result;
             if (debugger == null)
 			{
-				result = false;
+				return false;
 			}
 			else
 			{
@@ -51,9 +50,8 @@ namespace Autodesk.Inventor.UiaIDE.SCRIPT
 					debugger.ConnectSource(ScriptCodeParser.ParseFile(scriptFile));
 				}
 				debugger.SetIPToFirstExecutable();
-				result = true;
+				return true;
 			}
-			return result;
 		}
 
 		/// <summary>
@@ -112,20 +110,17 @@ namespace Autodesk.Inventor.UiaIDE.SCRIPT
 			bool checkType = false;
 			if (this.InstructMode == EInstructMode.PENDING)
 			{
-                IIDEInterface ideInterface = ModuleInterface.Debugger;
-                ideInterface.OnWaitingInstructions();
+				ModuleInterface.Debugger.OnWaitingInstructions();
 				this._Instructed.WaitOne();
 				// Records that the user has just been asked, so a breakpoint on the current line
 				// does not pause a second time when running resumes from it.
 				checkType = true;
 			}
-			EInstructMode instructMode = this.InstructMode;
-			switch (instructMode)
+			switch (this.InstructMode)
 			{
 			case EInstructMode.RUN:
 				{
-                    IIDEInterface debugger = ModuleInterface.Debugger;
-                    ICodeLineSetting setting = debugger.GetIPSetting();
+					ICodeLineSetting setting = ModuleInterface.Debugger.GetIPSetting();
 					// A breakpoint pauses only when the line was reached by running, not right
 					// after the user resumed here.
 					if (setting != null && setting.HasBreakPoint && !checkType)

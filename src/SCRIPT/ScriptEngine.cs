@@ -107,14 +107,14 @@ namespace Autodesk.Inventor.UiaIDE.SCRIPT
 		/// </summary>
 		public Tuple<ECodeLineType, string, int> GetNextScript()
 		{
-			bool checkType = false;
+			bool resumed = false;
 			if (this.InstructMode == EInstructMode.PENDING)
 			{
 				ModuleInterface.Debugger.OnWaitingInstructions();
 				this._Instructed.WaitOne();
 				// Records that the user has just been asked, so a breakpoint on the current line
 				// does not pause a second time when running resumes from it.
-				checkType = true;
+				resumed = true;
 			}
 			switch (this.InstructMode)
 			{
@@ -123,10 +123,10 @@ namespace Autodesk.Inventor.UiaIDE.SCRIPT
 					ICodeLineSetting setting = ModuleInterface.Debugger.GetIPSetting();
 					// A breakpoint pauses only when the line was reached by running, not right
 					// after the user resumed here.
-					if (setting != null && setting.HasBreakPoint && !checkType)
+					if (setting != null && setting.HasBreakPoint && !resumed)
 					{
 						this._InventorThread_SetToPending(EInstructMode.PENDING);
-						// The recursion waits for an instruction and then re-enters with checkType
+						// The recursion waits for an instruction and then re-enters with resumed
 						// set, so it goes at most one level deep per breakpoint.
 						return this.GetNextScript();
 					}
